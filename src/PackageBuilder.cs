@@ -7,7 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
-using Utils;
+using static NORVOVEX.CSP.Setup.Utils;
 
 namespace NORVOVEX.CSP.Setup
 {

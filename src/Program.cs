@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using NORVOVEX.CSP.Setup.Properties;
-using Utils;
+using static NORVOVEX.CSP.Setup.Utils;
 
 namespace NORVOVEX.CSP.Setup
 {

@@ -7,8 +7,8 @@ using System.Windows.Forms;
 using NORVOVEX.CSP.Setup.Properties;
 using NORVOVEX.CSP.Setup.Tasks;
 using NORVOVEX.CSP.Setup.Views;
-using Microsoft.Win32;
-using Utils;
+using Registry = Microsoft.Win32.Registry;
+using static NORVOVEX.CSP.Setup.Utils;
 
 namespace NORVOVEX.CSP.Setup
 {
