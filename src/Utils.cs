@@ -593,8 +593,8 @@ namespace NORVOVEX.CSP.Setup
 
             public static void InitializeUris()
             {
-                _rootFallbackUri = "https://setup-fallback.example/$web/CabasSetup/";
-                _rootDefaultUri = "https://setup-cdn.example/$web/CabasSetup/";
+                _rootFallbackUri = Properties.Settings.Default.RootFallbackUri;
+                _rootDefaultUri = Properties.Settings.Default.RootDefaultUri;
                 // The setup manifest is always fetched from the fallback root. The application
                 // manifest can use either root.
                 SetupManifest = Create(_rootFallbackUri, Files.SetupManifestName).AbsoluteUri;
@@ -684,13 +684,14 @@ namespace NORVOVEX.CSP.Setup
             }
 
             /// <summary>
-            /// Adds a trailing backslash so directory strings compare equal in
-            /// DeleteDirectoryIfEmpty and GetParentDirectory.
+            /// Adds a trailing directory separator (a backslash on Windows) so directory strings
+            /// compare equal in DeleteDirectoryIfEmpty and GetParentDirectory, and so the paths that
+            /// GetFiles returns start with the directory string.
             /// </summary>
             public static string Slashify(string directory)
             {
-                if (!directory.EndsWith(@"\"))
-                    return directory + @"\";
+                if (!directory.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    return directory + Path.DirectorySeparatorChar;
 
                 return directory;
             }
@@ -731,7 +732,7 @@ namespace NORVOVEX.CSP.Setup
             /// </summary>
             public static string GetParentDirectory(string path)
             {
-                path = path.EndsWith(@"\") ? path.Substring(0, path.Length - 1) : path;
+                path = path.EndsWith(Path.DirectorySeparatorChar.ToString()) ? path.Substring(0, path.Length - 1) : path;
                 return Slashify(Path.GetDirectoryName(path));
             }
 
@@ -929,7 +930,7 @@ namespace NORVOVEX.CSP.Setup
                     {
                         Arguments = string.Join(" ", args),
                         FileName = exe,
-                        WorkingDirectory = IO.GetParentDirectory(exe),
+                        WorkingDirectory = Path.GetDirectoryName(exe),
                         WindowStyle = style
                     }
                 };
@@ -956,7 +957,7 @@ namespace NORVOVEX.CSP.Setup
                     {
                         Arguments = string.Join(" ", args),
                         FileName = exe,
-                        WorkingDirectory = IO.GetParentDirectory(exe),
+                        WorkingDirectory = Path.GetDirectoryName(exe),
                         WindowStyle = style
                     }
                 };
@@ -1114,7 +1115,7 @@ namespace NORVOVEX.CSP.Setup
             /// setup callback. InitializeNavigator must have been called first. The old controls
             /// are removed but not disposed.
             /// </summary>
-            public static void Goto<T>(Action<T> run) where T : View , new()
+            public static void Goto<T>(Action<T> run) where T : Views.View , new()
             {
                 var t = new T();
 

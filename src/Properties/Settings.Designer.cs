@@ -12,5 +12,23 @@ namespace NORVOVEX.CSP.Setup.Properties {
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://setup-cdn.example/$web/CabasSetup/")]
+        public string RootDefaultUri {
+            get {
+                return ((string)(this["RootDefaultUri"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://setup-fallback.example/$web/CabasSetup/")]
+        public string RootFallbackUri {
+            get {
+                return ((string)(this["RootFallbackUri"]));
+            }
+        }
     }
 }
