@@ -1,0 +1,119 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Xml.Linq;
+using Xunit;
+
+namespace NORVOVEX.CSP.Setup.Tests
+{
+    /// <summary>setup.exe on the command line, run as its own process as scripts run it.</summary>
+    public class CommandLineTests : IDisposable
+    {
+        private readonly Server _server = new Server();
+        private readonly string _setup;
+        private readonly string _home = Harness.NewTempDirectory();
+        private readonly string _workingDirectory = Harness.NewTempDirectory();
+
+        public CommandLineTests()
+        {
+            _setup = Harness.SetupCopy(_server);
+        }
+
+        public void Dispose() => _server.Dispose();
+
+        private static string Hash(string file)
+        {
+            using (var sha = SHA256.Create())
+                return Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(file)));
+        }
+
+        /// <summary>The uninstall entry as Mono's registry keeps it, or null where there is none.</summary>
+        private XElement UninstallEntry()
+        {
+            var values = Path.Combine(_home, ".mono", "registry", "CurrentUser", "software", "microsoft", "windows",
+                "currentversion", "uninstall", "cabas", "values.xml");
+            return File.Exists(values) ? XElement.Load(values) : null;
+        }
+
+        private string EntryValue(string name) =>
+            UninstallEntry().Elements().First(e => (string)e.Attribute("name") == name).Value;
+
+        private (int ExitCode, string Output) Setup(params string[] args) =>
+            Harness.RunSetup(_setup, _home, _workingDirectory, args);
+
+        [Fact]
+        public void BuildWritesManifestsAndCompressedFiles()
+        {
+            var output = _server.Build(_setup, "1.0.0.0", "120.0.1");
+            Assert.Contains("Package done.", output);
+
+            var setupManifest = XElement.Load(Path.Combine(_server.Package, "setup.manifest"));
+            Assert.Equal("120.0.1", setupManifest.Element("WebViewVersion").Value);
+            Assert.Equal("setup.exe", setupManifest.Element("Name").Value);
+            Assert.Equal(Hash(Path.Combine(_setup, "setup.exe")), setupManifest.Element("Hash").Value);
+
+            var appManifest = XElement.Load(Path.Combine(_server.Package, "application.manifest"));
+            Assert.Equal("1.0.0.0", appManifest.Element("Version").Value);
+            var client = appManifest.Element("Files").Elements("File")
+                .Single(f => f.Element("Name").Value.EndsWith("NORVOVEX.Client.Shell.exe"));
+            var deploy = Directory.GetFiles(_server.Package, "NORVOVEX.Client.Shell.exe.deploy", SearchOption.AllDirectories).Single();
+            Assert.Equal(new FileInfo(deploy).Length.ToString(), client.Element("Size").Value);
+            using (var gzip = new GZipStream(File.OpenRead(deploy), CompressionMode.Decompress))
+            using (var unpacked = new MemoryStream())
+            using (var sha = SHA256.Create())
+            {
+                gzip.CopyTo(unpacked);
+                Assert.Equal(Convert.ToBase64String(sha.ComputeHash(unpacked.ToArray())), client.Element("Hash").Value);
+            }
+        }
+
+        [Fact]
+        public void InstallUpdateAndUninstall()
+        {
+            _server.Build(_setup, "1.0.0.0");
+            var install = Setup("-install");
+            Assert.True(install.ExitCode == 0, install.Output);
+            Assert.Contains("1.0.0.0", install.Output);
+
+            var location = EntryValue("InstallLocation");
+            var exe = Path.Combine(location, "NORVOVEX.Client.Shell.exe");
+            Assert.Equal("1.0.0.0", FileVersionInfo.GetVersionInfo(exe).FileVersion);
+            Assert.True(File.Exists(Path.Combine(location, "setup.exe")));
+            Assert.Equal("1.0.0.0", EntryValue("DisplayVersion"));
+            Assert.Contains("-uninstall", EntryValue("UninstallString"));
+            var startMenuShortcut = Path.Combine(Utils.IO.GetAbsolutePath(Path.Combine(_workingDirectory, "NORVOVEX Service Platform")),
+                "NORVOVEX Service Platform.lnk");
+            Assert.True(File.Exists(startMenuShortcut));
+
+            _server.Build(_setup, "2.0.0.0");
+            var update = Setup("-update");
+            Assert.True(update.ExitCode == 0, update.Output);
+            Assert.Equal("2.0.0.0", FileVersionInfo.GetVersionInfo(exe).FileVersion);
+            Assert.Equal("2.0.0.0", EntryValue("DisplayVersion"));
+
+            var uninstall = Harness.RunSetup(location, _home, _workingDirectory, "-uninstall");
+            Assert.True(uninstall.ExitCode == 0, uninstall.Output);
+            Assert.False(Directory.Exists(location));
+            Assert.Null(UninstallEntry());
+            Assert.False(File.Exists(startMenuShortcut));
+        }
+
+        [Fact]
+        public void FailuresAndUsageGiveTheirExitCodes()
+        {
+            var illegal = Setup("-machineglobal", "-stateless", "-install");
+            Assert.Equal((int)Utils.ExitStatus.InstallFailed, illegal.ExitCode);
+
+            var missingInput = Setup("-build", "1.0", "100.0", "/no/such/folder", _workingDirectory);
+            Assert.Contains("Cannot find <input_dir>", missingInput.Output);
+
+            var usage = Setup("-help");
+            Assert.Equal(0, usage.ExitCode);
+            Assert.Contains(Utils.Options.MachineGlobalSetupOption, usage.Output);
+            Assert.Contains(Utils.Options.StateLessSetupOption, usage.Output);
+        }
+    }
+}
