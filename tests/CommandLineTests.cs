@@ -33,8 +33,8 @@ namespace NORVOVEX.CSP.Setup.Tests
         /// <summary>The uninstall entry as Mono's registry keeps it, or null where there is none.</summary>
         private XElement UninstallEntry()
         {
-            var values = Path.Combine(_home, ".mono", "registry", "CurrentUser", "software", "microsoft", "windows",
-                "currentversion", "uninstall", "cabas", "values.xml");
+            var values = Path.Combine(_home, ".mono", "registry", "CurrentUser",
+                "software", "microsoft", "windows", "currentversion", "uninstall", "cabas", "values.xml");
             return File.Exists(values) ? XElement.Load(values) : null;
         }
 
@@ -43,6 +43,8 @@ namespace NORVOVEX.CSP.Setup.Tests
 
         private (int ExitCode, string Output) Setup(params string[] args) =>
             Harness.RunSetup(_setup, _home, _workingDirectory, args);
+
+        private string StartMenuShortcut => Path.Combine(_workingDirectory, "NORVOVEX Service Platform", "NORVOVEX Service Platform.lnk");
 
         [Fact]
         public void BuildWritesManifestsAndCompressedFiles()
@@ -74,9 +76,10 @@ namespace NORVOVEX.CSP.Setup.Tests
         public void InstallUpdateAndUninstall()
         {
             _server.Build(_setup, "1.0.0.0");
-            var install = Setup("-install");
+            var install = Setup("-nocloud", "-install");
             Assert.True(install.ExitCode == 0, install.Output);
             Assert.Contains("1.0.0.0", install.Output);
+            Assert.Equal("1", EntryValue("NoCloud"));
 
             var location = EntryValue("InstallLocation");
             var exe = Path.Combine(location, "NORVOVEX.Client.Shell.exe");
@@ -84,21 +87,57 @@ namespace NORVOVEX.CSP.Setup.Tests
             Assert.True(File.Exists(Path.Combine(location, "setup.exe")));
             Assert.Equal("1.0.0.0", EntryValue("DisplayVersion"));
             Assert.Contains("-uninstall", EntryValue("UninstallString"));
-            var startMenuShortcut = Path.Combine(Utils.IO.GetAbsolutePath(Path.Combine(_workingDirectory, "NORVOVEX Service Platform")),
-                "NORVOVEX Service Platform.lnk");
-            Assert.True(File.Exists(startMenuShortcut));
+            Assert.True(File.Exists(StartMenuShortcut));
+            Assert.True(File.Exists(Path.Combine(_home, "Desktop", "NORVOVEX Service Platform.lnk")));
 
             _server.Build(_setup, "2.0.0.0");
             var update = Setup("-update");
             Assert.True(update.ExitCode == 0, update.Output);
             Assert.Equal("2.0.0.0", FileVersionInfo.GetVersionInfo(exe).FileVersion);
             Assert.Equal("2.0.0.0", EntryValue("DisplayVersion"));
+            Assert.Equal("1", EntryValue("NoCloud"));
 
-            var uninstall = Harness.RunSetup(location, _home, _workingDirectory, "-uninstall");
+            // As the uninstall entry runs it: the installed setup.exe.
+            var uninstall = Harness.RunSetup(location, _home, _workingDirectory, new[] { "-uninstall" });
             Assert.True(uninstall.ExitCode == 0, uninstall.Output);
             Assert.False(Directory.Exists(location));
             Assert.Null(UninstallEntry());
-            Assert.False(File.Exists(startMenuShortcut));
+            Assert.False(File.Exists(StartMenuShortcut));
+        }
+
+        [Fact]
+        public void StatelessInstallLeavesNoEntryAndNoShortcuts()
+        {
+            _server.Build(_setup, "1.0.0.0");
+            var install = Setup("-stateless", "-install");
+            Assert.True(install.ExitCode == 0, install.Output);
+            Assert.True(File.Exists(Path.Combine(_home, ".local", "share", "NORVOVEX Group AB", "NORVOVEX Service Platform",
+                "Application", "NORVOVEX.Client.Shell.exe")));
+            Assert.Null(UninstallEntry());
+            Assert.False(File.Exists(StartMenuShortcut));
+        }
+
+        [Fact]
+        public void MachineGlobalSetupNeedsAnAdministrator()
+        {
+            var notAdministrator = Harness.RunSetup(_setup, _home, _workingDirectory, new[] { "-machineglobal", "-install" }, true);
+            Assert.Equal((int)Utils.ExitStatus.UserIsNotAdministrator, notAdministrator.ExitCode);
+            Assert.Contains("Administrator rights are required", notAdministrator.Output);
+        }
+
+        [Fact]
+        public void LogHistoryOptionsDecideWhenTheOldLogGoes()
+        {
+            var log = Path.Combine(_home, "cspsetup.log");
+            File.WriteAllText(log, new string('x', 40 * 1024));
+            Setup("-largeloghistory", "-help");
+            Assert.True(File.Exists(log));
+            Setup("-help");
+            Assert.False(File.Exists(log));
+
+            File.WriteAllText(log, "x");
+            Setup("-nologhistory", "-help");
+            Assert.False(File.Exists(log));
         }
 
         [Fact]
@@ -109,6 +148,9 @@ namespace NORVOVEX.CSP.Setup.Tests
 
             var missingInput = Setup("-build", "1.0", "100.0", "/no/such/folder", _workingDirectory);
             Assert.Contains("Cannot find <input_dir>", missingInput.Output);
+
+            var noLanguage = Setup("-nolanguage", "-uninstall");
+            Assert.Contains("Removing", noLanguage.Output);
 
             var usage = Setup("-help");
             Assert.Equal(0, usage.ExitCode);
