@@ -8,9 +8,7 @@ namespace NORVOVEX.CSP.Setup.Win32AccessToken.Natives
     [Flags]
     public enum TokenAccessLevels : uint
     {
-        Duplicate = 0x0002,
-        Query = 0x0008,
-        QuerySource = 0x0010
+        Query = 0x0008
     }
 
     /// <summary>
@@ -29,7 +27,6 @@ namespace NORVOVEX.CSP.Setup.Win32AccessToken.Natives
     /// </summary>
     public enum WellKnownSidType
     {
-        WinWorldSid = 1,
         WinBuiltinAdministratorsSid = 26
     }
 
@@ -39,10 +36,6 @@ namespace NORVOVEX.CSP.Setup.Win32AccessToken.Natives
     [Flags]
     public enum GroupSidAttributes : uint
     {
-        SE_GROUP_MANDATORY = 0x00000001,
-        SE_GROUP_ENABLED_BY_DEFAULT = 0x00000002,
-        SE_GROUP_ENABLED = 0x00000004,
-        SE_GROUP_OWNER = 0x00000008,
-        SE_GROUP_USE_FOR_DENY_ONLY = 0x00000010
+        SE_GROUP_ENABLED = 0x00000004
     }
 }
