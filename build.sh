@@ -20,7 +20,8 @@ fi
 bash stubs/windows-state.sh
 
 # The tests install and remove the application: they get a home of their own, so the
-# registry (~/.mono/registry) and the folders of this user stay as they are.
+# registry (~/.mono/registry), the folders and the temp folder of this user stay as they are.
 home=$(mktemp -d)
-HOME="$home" DOTNET_CLI_HOME="$home" dotnet test tests --no-build
+chmod 755 "$home" # one test runs setup.exe from here as another user
+HOME="$home" DOTNET_CLI_HOME="$home" TMPDIR="$home" dotnet test tests --no-build
 rm -rf "$home"
