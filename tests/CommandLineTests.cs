@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using Xunit;
@@ -103,6 +105,29 @@ namespace NORVOVEX.CSP.Setup.Tests
             Assert.False(Directory.Exists(location));
             Assert.Null(UninstallEntry());
             Assert.False(File.Exists(StartMenuShortcut));
+        }
+
+        [Fact]
+        public void InstallFallsBackWhenTheDefaultSiteIsDown()
+        {
+            // The default site is down: it takes each connection and drops it a second later,
+            // so that the downloads that run side by side all fail there.
+            var down = new TcpListener(IPAddress.Loopback, 0);
+            down.Start();
+            System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var client = await down.AcceptTcpClientAsync();
+                    _ = System.Threading.Tasks.Task.Delay(1000).ContinueWith(t => client.Close());
+                }
+            });
+            var setup = Harness.SetupCopy(_server, $"http://127.0.0.1:{((IPEndPoint)down.LocalEndpoint).Port}/$web/CabasSetup/");
+            _server.Build(setup, "1.0.0.0");
+            var install = Harness.RunSetup(setup, _home, _workingDirectory, new[] { "-install" });
+            down.Stop();
+            Assert.True(install.ExitCode == 0, install.Output);
+            Assert.Equal("1.0.0.0", EntryValue("DisplayVersion"));
         }
 
         [Fact]

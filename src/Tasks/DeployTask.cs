@@ -87,12 +87,13 @@ namespace NORVOVEX.CSP.Setup.Tasks
                     Exception ex = null;
                     var target = Utils.IO.Combine(targetDirectory, file.Name);
                     Utils.IO.CreateDirectory(Utils.IO.GetParentDirectory(target));
+                    var triedSite = _useFallbackDownLoadSite;
 
                     try {
                         DownloadFile(pb.WebClient, appDir, file.Name, target);
                     } catch (Exception e) {
                         try {
-                            if (_useFallbackDownLoadSite == 0) {
+                            if (triedSite == 0) {
                                 Interlocked.Exchange(ref _useFallbackDownLoadSite, 1);
                                 DownloadFile(pb.WebClient, appDir, file.Name, target);
                             }
