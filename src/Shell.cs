@@ -35,9 +35,9 @@ namespace NORVOVEX.CSP.Setup
             Navigator.InitializeNavigator(contentPanel);
             WindowState = FormWindowState.Normal;
 
-            if (!args.FirstIs("update"))
+            if (!args.FirstIs("update") && !CheckSystemRequirements())
             {
-                CheckSystemRequirements();
+                return;
             }
 
             try
@@ -52,9 +52,9 @@ namespace NORVOVEX.CSP.Setup
             }
         }
 
-        private static void CheckSystemRequirements()
+        private static bool CheckSystemRequirements()
         {
-            Check(new IRequirement[]
+            return Check(new IRequirement[]
             {
                 new CspRequirement(
                     new Version(4, 5, 50938), 378675, new Version(5, 1), 
@@ -72,7 +72,7 @@ namespace NORVOVEX.CSP.Setup
             });
         }
 
-        private static void Check(IEnumerable<IRequirement> requirements)
+        private static bool Check(IEnumerable<IRequirement> requirements)
         {
             foreach (var requirement in requirements)
             {
@@ -85,9 +85,11 @@ namespace NORVOVEX.CSP.Setup
                 {
                     requirement.ShowMessage();
                     Application.Exit();
-                    return;
+                    return false;
                 }
             }
+
+            return true;
         }
 
         #region Windows forms designer

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -18,10 +19,12 @@ namespace NORVOVEX.CSP.Setup.Tests
     {
         private static readonly Shell Window = StartWindow();
         private readonly Server _server = new Server();
+        private readonly string _setup;
 
         public ShellTests()
         {
-            _server.Build(Harness.SetupCopy(_server), "1.0.0.0");
+            _setup = Harness.SetupCopy(_server);
+            _server.Build(_setup, "1.0.0.0");
             Harness.PointAt(_server.Root);
             On(() =>
             {
@@ -142,6 +145,26 @@ namespace NORVOVEX.CSP.Setup.Tests
             Click(Screen<UninstallView>(), "uninstallButton");
             Screen<TaskCompletedView>();
             Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(Utils.Registry.CabasUninstallDirectory));
+        }
+
+        [Fact]
+        public void AFailedSystemCheckEndsSetup()
+        {
+            // setup.exe as its own process on a machine (a Mono registry of its own) with .NET 4.6.2;
+            // xdotool presses Enter on the message.
+            var machine = Harness.NewTempDirectory();
+            Process.Start("cp", $"-r /etc/mono/registry/LocalMachine {machine}").WaitForExit();
+            File.WriteAllText(Path.Combine(machine, "LocalMachine", "software", "microsoft", "net framework setup", "ndp", "v4", "full", "values.xml"),
+                "<values><value name=\"Version\" type=\"string\">4.6.01590</value><value name=\"Release\" type=\"int\">394802</value></values>");
+            var home = Harness.NewTempDirectory();
+            using (var ok = Process.Start(new ProcessStartInfo("xdotool", "search --sync --name \"^System requirements$\" key --window %1 Return") { UseShellExecute = false }))
+            {
+                var result = Harness.RunSetup(_setup, home, home, new string[0], machineRegistry: machine);
+                if (!ok.HasExited)
+                    ok.Kill();
+                Assert.True(result.ExitCode == 0, result.Output);
+                Assert.False(File.Exists(Path.Combine(home, "cspsetup.log")));
+            }
         }
 
         [Fact]
