@@ -3,9 +3,11 @@
 # setup.manifest, application.manifest and <version>_application/*.deploy).
 # Usage: stubs/serve.sh [PORT] [CLIENT_VERSION]   (defaults 8765, 1.0.0.0; env WEBVIEW_VERSION)
 # 1. points the built setup.exe.config's RootDefaultUri/RootFallbackUri at http://127.0.0.1:PORT/$web/CabasSetup/
-# 2. packages stubs/client/out/CLIENT_VERSION (+ that setup.exe.config) with `setup.exe -build`
+# 2. writes that config as cabas_setup.exe.config into the temp folder ($TMPDIR, else /tmp), for the
+#    copy of setup.exe that setup starts from there (on Windows it reads the compiled roots)
+# 3. packages stubs/client/out/CLIENT_VERSION (+ that setup.exe.config) with `setup.exe -build`
 #    into stubs/site/$web/CabasSetup
-# 3. serves stubs/site on 127.0.0.1:PORT in the foreground (`stubs/serve.sh &` for background).
+# 4. serves stubs/site on 127.0.0.1:PORT in the foreground (`stubs/serve.sh &` for background).
 set -euo pipefail
 PORT=${1:-8765}
 CLIENT_VERSION=${2:-1.0.0.0}
@@ -31,13 +33,14 @@ for name in ("RootDefaultUri", "RootFallbackUri"):
         sys.exit("serve.sh: setting %s not found in %s" % (name, path))
 open(path, "w", encoding="utf-8").write(text)
 PY
+cp "$SETUP.config" "${TMPDIR:-/tmp}/cabas_setup.exe.config"
 
 # Package a copy of the client so stubs/client/out stays as built (-build copies setup.exe into it),
-# with setup.exe's config and libraries, so that the installed setup.exe runs here too.
+# with setup.exe's config, so that the installed setup.exe runs here too.
 INPUT=$(mktemp -d); trap 'rm -rf "$INPUT"' EXIT
 cp -r "$STUBS/client/out/$CLIENT_VERSION/." "$INPUT/"
 rm -f "$INPUT/client.log"
-cp "$SETUP.config" "$(dirname "$SETUP")"/*.dll "$INPUT/"
+cp "$SETUP.config" "$INPUT/"
 rm -rf "$SITE"; mkdir -p "$SITE/\$web"
 MONO_IOMAP=all LD_LIBRARY_PATH="$STUBS/win32/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" \
   mono "$SETUP" -build "$CLIENT_VERSION" "$WEBVIEW_VERSION" "$INPUT" "$SITE/\$web/CabasSetup" \

@@ -108,6 +108,20 @@ namespace NORVOVEX.CSP.Setup.Tests
         }
 
         [Fact]
+        public void ASetupThatDiffersFromTheServedOneInstallsThroughIt()
+        {
+            _server.Build(_setup, "1.0.0.0");
+            // As stubs/serve.sh does: the config of the copy that setup.exe runs from the temp folder.
+            File.Copy(Path.Combine(_setup, "setup.exe.config"), Path.Combine(_home, "cabas_setup.exe.config"));
+            File.AppendAllText(Path.Combine(_setup, "setup.exe"), "x");
+
+            var install = Setup("-install");
+            Assert.True(install.ExitCode == 0, install.Output);
+            Assert.Equal(XElement.Load(Path.Combine(_server.Package, "setup.manifest")).Element("Hash").Value,
+                Hash(Path.Combine(EntryValue("InstallLocation"), "setup.exe")));
+        }
+
+        [Fact]
         public void InstallFallsBackWhenTheDefaultSiteIsDown()
         {
             // The default site is down: it takes each connection and drops it a second later,
