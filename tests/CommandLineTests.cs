@@ -122,6 +122,28 @@ namespace NORVOVEX.CSP.Setup.Tests
         }
 
         [Fact]
+        public void TheUninstallEntryGoesOnInTheCopyOnTheUninstallScreen()
+        {
+            _server.Build(_setup, "1.0.0.0");
+            File.Copy(Path.Combine(_setup, "setup.exe.config"), Path.Combine(_home, "cabas_setup.exe.config"));
+            Assert.Equal(0, Setup("-install").ExitCode);
+
+            // The window's form of the entry's command: the installed setup.exe starts its copy in the
+            // temp folder and ends; xdotool waits for the copy's uninstall screen.
+            var entry = System.Threading.Tasks.Task.Run(() =>
+                Harness.RunSetup(EntryValue("InstallLocation"), _home, _workingDirectory, new[] { "uninstall" }));
+            using (var screen = Process.Start(new ProcessStartInfo("xdotool", "search --sync --name \"^Do you want to remove\"") { UseShellExecute = false }))
+            {
+                var shown = screen.WaitForExit(60000);
+                if (!shown)
+                    screen.Kill();
+                Process.Start("pkill", $"-f \"{_home}/cabas_setup.exe\"").WaitForExit();
+                Assert.True(shown, "no uninstall screen");
+                Assert.Equal(0, entry.Result.ExitCode);
+            }
+        }
+
+        [Fact]
         public void InstallFallsBackWhenTheDefaultSiteIsDown()
         {
             // The default site is down: it takes each connection and drops it a second later,

@@ -27,7 +27,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
                 else throw new Exception(Resources.AdminRightsRequired);
 
             var isApplicationInstalled = Utils.IsApplicationInstalled();
-            if (_args.FirstIs("uninstall")) {
+            if (_args.FirstIs("uninstall") || _args.FirstIs("run") && _args.SkipFirst().FirstIs("uninstall")) {
                 VerifySetupLocation();
                 Goto<UninstallView>(x => x.Run());
                 return;
