@@ -122,7 +122,7 @@ namespace NORVOVEX.CSP.Setup.Tests
         }
 
         [Fact]
-        public void TheUninstallEntryGoesOnInTheCopyOnTheUninstallScreen()
+        public async System.Threading.Tasks.Task TheUninstallEntryGoesOnInTheCopyOnTheUninstallScreen()
         {
             _server.Build(_setup, "1.0.0.0");
             File.Copy(Path.Combine(_setup, "setup.exe.config"), Path.Combine(_home, "cabas_setup.exe.config"));
@@ -132,14 +132,14 @@ namespace NORVOVEX.CSP.Setup.Tests
             // temp folder and ends; xdotool waits for the copy's uninstall screen.
             var entry = System.Threading.Tasks.Task.Run(() =>
                 Harness.RunSetup(EntryValue("InstallLocation"), _home, _workingDirectory, new[] { "uninstall" }));
-            using (var screen = Process.Start(new ProcessStartInfo("xdotool", "search --sync --name \"^Do you want to remove\"") { UseShellExecute = false }))
+            using (var screen = Process.Start(new ProcessStartInfo("xdotool", "search --sync --onlyvisible --name \"^Do you want to remove\"") { UseShellExecute = false }))
             {
                 var shown = screen.WaitForExit(60000);
                 if (!shown)
                     screen.Kill();
                 Process.Start("pkill", $"-f \"{_home}/cabas_setup.exe\"").WaitForExit();
                 Assert.True(shown, "no uninstall screen");
-                Assert.Equal(0, entry.Result.ExitCode);
+                Assert.Equal(0, (await entry).ExitCode);
             }
         }
 

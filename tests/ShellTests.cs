@@ -157,7 +157,7 @@ namespace NORVOVEX.CSP.Setup.Tests
             File.WriteAllText(Path.Combine(machine, "LocalMachine", "software", "microsoft", "net framework setup", "ndp", "v4", "full", "values.xml"),
                 "<values><value name=\"Version\" type=\"string\">4.6.01590</value><value name=\"Release\" type=\"int\">394802</value></values>");
             var home = Harness.NewTempDirectory();
-            using (var ok = Process.Start(new ProcessStartInfo("xdotool", "search --sync --name \"^System requirements$\" key --window %1 Return") { UseShellExecute = false }))
+            using (var ok = Process.Start(new ProcessStartInfo("xdotool", "search --sync --onlyvisible --name \"^System requirements$\" key --window %1 Return") { UseShellExecute = false }))
             {
                 var result = Harness.RunSetup(_setup, home, home, new string[0], machineRegistry: machine);
                 if (!ok.HasExited)
