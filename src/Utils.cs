@@ -92,8 +92,7 @@ namespace NORVOVEX.CSP.Setup
                 }
             }
 
-            // Any failure reading the NoCloud flag leaves the option unset. Registry.GetValue
-            // throws when the key exists but has no NoCloud value.
+            // Any failure reading the NoCloud flag leaves the option unset.
             try
             {
                 var data = Registry.GetValue(Registry.CabasUninstallDirectory, "NoCloud");
@@ -170,8 +169,7 @@ namespace NORVOVEX.CSP.Setup
         /// </summary>
         public static bool IsApplicationInstalled()
         {
-            // Registry.GetValue returns null when the key is missing, but it throws when the key
-            // exists without the value.
+            // Registry.GetValue returns null when the key or the value is missing.
             var exist = !string.IsNullOrWhiteSpace(Registry.GetValue(Registry.CabasUninstallDirectory, "InstallLocation"));
             exist = exist && Files.GetExes().Any(IO.FileExists);
 
@@ -1041,9 +1039,8 @@ namespace NORVOVEX.CSP.Setup
                 var regKey = GetKey(key, baseKey);
                 if (regKey == null)
                     return null;
-                // A missing value makes GetValue return null, and ToString then throws
-                // NullReferenceException.
-                return regKey.GetValue(name).ToString();
+                // A missing value gives null, as a missing key does.
+                return regKey.GetValue(name)?.ToString();
             }
 
             /// <summary>

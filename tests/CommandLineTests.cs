@@ -167,6 +167,22 @@ namespace NORVOVEX.CSP.Setup.Tests
         }
 
         [Fact]
+        public void AnEntryWithoutInstallLocationCountsAsNotInstalled()
+        {
+            // As a registration stopped after its first values leaves it.
+            var entry = Path.Combine(_home, ".mono", "registry", "CurrentUser",
+                "software", "microsoft", "windows", "currentversion", "uninstall", "cabas");
+            Directory.CreateDirectory(entry);
+            File.WriteAllText(Path.Combine(entry, "values.xml"),
+                "<values><value name=\"DisplayName\" type=\"string\">NORVOVEX Service Platform</value></values>");
+            _server.Build(_setup, "1.0.0.0");
+
+            var install = Setup("-install");
+            Assert.True(install.ExitCode == 0, install.Output);
+            Assert.Equal("1.0.0.0", EntryValue("DisplayVersion"));
+        }
+
+        [Fact]
         public void StatelessInstallLeavesNoEntryAndNoShortcuts()
         {
             _server.Build(_setup, "1.0.0.0");
