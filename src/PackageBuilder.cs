@@ -84,6 +84,9 @@ namespace NORVOVEX.CSP.Setup
                         // ignored
                     }
                 }
+
+                if (appVersion.Length > 0)
+                    break;
             }
             
             if (appVersion.Length == 0)
