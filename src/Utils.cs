@@ -763,7 +763,7 @@ namespace NORVOVEX.CSP.Setup
             /// </summary>
             public static string GetHash(string file)
             {
-                var sha256 = SHA256.Create();
+                using (var sha256 = SHA256.Create())
                 using (var fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read, 65536 * 2))
                     return Convert.ToBase64String(sha256.ComputeHash(fs));
             }
@@ -922,7 +922,7 @@ namespace NORVOVEX.CSP.Setup
             public static void Start(string exe, bool startMinimized = false, params string[] args)
             {
                 var style = startMinimized ? ProcessWindowStyle.Minimized : ProcessWindowStyle.Normal;
-                var process = new System.Diagnostics.Process
+                using (var process = new System.Diagnostics.Process
                 {
                     StartInfo =
                     {
@@ -931,9 +931,8 @@ namespace NORVOVEX.CSP.Setup
                         WorkingDirectory = Path.GetDirectoryName(exe),
                         WindowStyle = style
                     }
-                };
-
-                process.Start();
+                })
+                    process.Start();
             }
 
             public static int StartAndWait(string exe, string arg, bool startMinimized = false, params string[] args)
@@ -949,7 +948,7 @@ namespace NORVOVEX.CSP.Setup
             public static int StartAndWait(string exe, bool startMinimized = false, params string[] args)
             {
                 var style = startMinimized ? ProcessWindowStyle.Minimized : ProcessWindowStyle.Normal;
-                var process = new System.Diagnostics.Process
+                using (var process = new System.Diagnostics.Process
                 {
                     StartInfo =
                     {
@@ -958,12 +957,13 @@ namespace NORVOVEX.CSP.Setup
                         WorkingDirectory = Path.GetDirectoryName(exe),
                         WindowStyle = style
                     }
-                };
+                })
+                {
+                    process.Start();
+                    process.WaitForExit();
 
-                process.Start();
-                process.WaitForExit();
-
-                return process.ExitCode;
+                    return process.ExitCode;
+                }
             }
         }
 
@@ -995,15 +995,18 @@ namespace NORVOVEX.CSP.Setup
             }
 
             /// <summary>
-            /// Opens each path segment in turn for reading. It returns null as soon as a segment is
-            /// missing.
+            /// Opens each path segment in turn for reading, closing the one before. It returns null
+            /// as soon as a segment is missing.
             /// </summary>
             private static RegistryKey GetKey(string key, RegistryKey baseKey)
             {
                 var currentKey = baseKey;
                 foreach (var k in key.Split('\\'))
                 {
+                    var parentKey = currentKey;
                     currentKey = currentKey.OpenSubKey(k);
+                    if (parentKey != baseKey)
+                        parentKey.Dispose();
                     if (currentKey == null)
                         break;
                 }
@@ -1040,7 +1043,8 @@ namespace NORVOVEX.CSP.Setup
                 if (regKey == null)
                     return null;
                 // A missing value gives null, as a missing key does.
-                return regKey.GetValue(name)?.ToString();
+                using (regKey)
+                    return regKey.GetValue(name)?.ToString();
             }
 
             /// <summary>
