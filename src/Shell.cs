@@ -25,7 +25,7 @@ namespace NORVOVEX.CSP.Setup
 
         public void Run(ArgsCollection args)
         {
-            Text = String.Format(Resources.Shell_Title, "NORVOVEX Service Platform");
+            Text = String.Format(Resources.Shell_Title, ApplicationName);
             contentPanel.ControlRemoved += (b, e) =>
             {
                 CancelButton = null;
@@ -237,10 +237,10 @@ namespace NORVOVEX.CSP.Setup
 
                 var setupManifest = SetupManifest.Load();
                 var manifestWebViewVersion = setupManifest.WebViewVersion ?? string.Empty;
-                var isEdgeWebViewInstalled = Utils.IsWebViewInstalled("Microsoft EdgeWebView", "msedgewebview2.exe");
+                var isEdgeWebViewInstalled = Utils.IsWebViewInstalled(WebViewRegistryName, WebViewExeName);
 
                 // Check whether the installed WebView version satisfies the version from the setup manifest
-                var isEdgeWebViewVersionValid = Utils.CheckWebViewVersion("Microsoft EdgeWebView", manifestWebViewVersion);
+                var isEdgeWebViewVersionValid = Utils.CheckWebViewVersion(WebViewRegistryName, manifestWebViewVersion);
 
                 // Check whether the WebView2 Runtime is installed
                 if (!isEdgeWebViewInstalled)

@@ -95,7 +95,7 @@ namespace NORVOVEX.CSP.Setup
             // Any failure reading the NoCloud flag leaves the option unset.
             try
             {
-                var data = Registry.GetValue(Registry.CabasUninstallDirectory, "NoCloud");
+                var data = Registry.GetValue(Registry.CabasUninstallDirectory, Registry.Keys.NoCloud);
                 // Only the exact string "1" turns the option on. Any other value, or a missing
                 // value, leaves it off.
                 if (data != null && data.Equals("1"))
@@ -170,7 +170,7 @@ namespace NORVOVEX.CSP.Setup
         public static bool IsApplicationInstalled()
         {
             // Registry.GetValue returns null when the key or the value is missing.
-            var exist = !string.IsNullOrWhiteSpace(Registry.GetValue(Registry.CabasUninstallDirectory, "InstallLocation"));
+            var exist = !string.IsNullOrWhiteSpace(Registry.GetValue(Registry.CabasUninstallDirectory, Registry.Keys.InstallLocation));
             exist = exist && Files.GetExes().Any(IO.FileExists);
 
             return exist;
@@ -182,9 +182,9 @@ namespace NORVOVEX.CSP.Setup
         /// </summary>
         public static bool IsWebViewInstalled(string applicationName, string exeFileName)
         {
-            var info = Registry.FindKey(applicationName, Registry.UninstallDirectory, "InstallLocation");
-            var installedPath = info?.GetValue("InstallLocation")?.ToString();
-            var installedVersion = info?.GetValue("DisplayVersion")?.ToString();
+            var info = Registry.FindKey(applicationName, Registry.UninstallDirectory, Registry.Keys.InstallLocation);
+            var installedPath = info?.GetValue(Registry.Keys.InstallLocation)?.ToString();
+            var installedVersion = info?.GetValue(Registry.Keys.DisplayVersion)?.ToString();
 
             var exist = !string.IsNullOrWhiteSpace(installedPath);
             exist = exist && (IO.FileExists(IO.Combine(installedPath, exeFileName)) || IO.FileExists(IO.Combine(installedPath, installedVersion, exeFileName)));
@@ -198,8 +198,8 @@ namespace NORVOVEX.CSP.Setup
         /// </summary>
         public static bool CheckWebViewVersion(string applicationName, string expectedVersion)
         {
-            var installed = Registry.FindKey(applicationName, Registry.UninstallDirectory, "InstallLocation");
-            var installedVersion = installed?.GetValue("DisplayVersion")?.ToString();
+            var installed = Registry.FindKey(applicationName, Registry.UninstallDirectory, Registry.Keys.InstallLocation);
+            var installedVersion = installed?.GetValue(Registry.Keys.DisplayVersion)?.ToString();
 
             if (string.IsNullOrEmpty(installedVersion))
                 return false;
@@ -547,7 +547,7 @@ namespace NORVOVEX.CSP.Setup
 
             public static string GetInstallationDirectory()
             {
-                return Registry.GetValue(Registry.CabasUninstallDirectory, "InstallLocation");
+                return Registry.GetValue(Registry.CabasUninstallDirectory, Registry.Keys.InstallLocation);
             }
 
             [DllImport("Shell32.dll")]

@@ -136,19 +136,19 @@ namespace NORVOVEX.CSP.Setup.Tasks
             ReportProgress(Resources.DeployTask_RegisterApplication_UpdatingWindowsRegistry, 100, false, _useFallbackDownLoadSite != 0);
 
             var setupExe = Utils.IO.Combine(targetDirectory, Utils.Files.SetupName);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "DisplayIcon", setupExe);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "DisplayName", "NORVOVEX Service Platform");
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "DisplayVersion", version);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "Publisher", "NORVOVEX Group AB");
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "UninstallString", string
-                .Format("\"{0}\" {1} {2}", setupExe, Utils.Options.MachineGlobalSetup ? "-machineglobal" : "",
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.DisplayIcon, setupExe);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.DisplayName, Utils.ApplicationName);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.DisplayVersion, version);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.Publisher, Utils.CompanyName);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.UninstallString, string
+                .Format("\"{0}\" {1} {2}", setupExe, Utils.Options.MachineGlobalSetup ? Utils.Options.MachineGlobalSetupOption : "",
                     (Utils.Options.GUISetup ? "" : "-") + "uninstall"));
             
             // without these, the windows new action center still shows a "change, repair" link in the UI - aliasing the bad UX  
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "NoModify", 1);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "NoRepair", 1);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "NoCloud", Utils.Options.NoCloud ? 1 : 0);
-            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, "InstallLocation", targetDirectory);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.NoModify, 1);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.NoRepair, 1);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.NoCloud, Utils.Options.NoCloud ? 1 : 0);
+            Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.InstallLocation, targetDirectory);
         }
 
         protected void RemoveApplication(string installationDirectory, bool removeUserData) {
@@ -219,7 +219,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
                     firstTime = false;
                     Thread.Sleep(500);
                 } else if (Utils.Options.GUISetup) {
-                    if (MessageBox.Show(string.Format(Resources.DeployTask_VerifyCabasIsNotRunning_DemandRetry, "NORVOVEX Service Platform"), "",
+                    if (MessageBox.Show(string.Format(Resources.DeployTask_VerifyCabasIsNotRunning_DemandRetry, Utils.ApplicationName), "",
                             MessageBoxButtons.RetryCancel) == DialogResult.Cancel)
                         Utils.Exit();
                 }

@@ -36,7 +36,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
         }
 
         protected override void TaskCompleted() {
-            var message = string.Format(Resources.InstallTask_Completed, "NORVOVEX Service Platform", _version);
+            var message = string.Format(Resources.InstallTask_Completed, Utils.ApplicationName, _version);
             if (Utils.Options.GUISetup)
                 Utils.Navigator.Goto<TaskCompletedView>(x => x.Run(message, TaskCompletedView.Command.Start));
             else
@@ -47,7 +47,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
             ReportProgress(Resources.InstallTask_FailureProgress, false);
             RemoveApplication(_targetDirectory, false);
             if (Utils.Options.GUISetup) {
-                var message = string.Format(Resources.InstallTask_Failure, "NORVOVEX Service Platform");
+                var message = string.Format(Resources.InstallTask_Failure, Utils.ApplicationName);
                 Utils.Navigator.Goto<TaskCompletedView>(x =>
                     x.Run(message, TaskCompletedView.Command.ShowLog));
             } else {

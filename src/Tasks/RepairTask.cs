@@ -14,11 +14,11 @@ namespace NORVOVEX.CSP.Setup.Tasks
             CreateShortcuts(installationDirectory, true);
         }
         protected override void TaskCompleted() {
-            var message = string.Format(Resources.RepairTask_Completed, "NORVOVEX Service Platform");
+            var message = string.Format(Resources.RepairTask_Completed, Utils.ApplicationName);
             Utils.Navigator.Goto<TaskCompletedView>(x => x.Run(message, TaskCompletedView.Command.Start));
         }
         protected override void TaskFailed() {
-            var message = string.Format(Resources.RepairTask_Failure, "NORVOVEX Service Platform");
+            var message = string.Format(Resources.RepairTask_Failure, Utils.ApplicationName);
             Utils.Navigator.Goto<TaskCompletedView>(x => x.Run(message, TaskCompletedView.Command.ShowLog));
         }
     }

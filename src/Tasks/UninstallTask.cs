@@ -7,7 +7,7 @@ namespace NORVOVEX.CSP.Setup.Tasks {
         }
 
         protected override void DoWork() {
-            var message = string.Format(Properties.Resources.UninstallTask_DoWork_RemovingApp, "NORVOVEX Service Platform");
+            var message = string.Format(Properties.Resources.UninstallTask_DoWork_RemovingApp, Utils.ApplicationName);
 
             // Reported as not cancellable.
             ReportProgress(message, false);
@@ -23,14 +23,14 @@ namespace NORVOVEX.CSP.Setup.Tasks {
         protected override void TaskCompleted() {
             // Without the interface, success shows nothing and leaves the exit status untouched.
             if (Utils.Options.GUISetup) {
-                var message = string.Format(Properties.Resources.UninstallTask_Completed, "NORVOVEX Service Platform");
+                var message = string.Format(Properties.Resources.UninstallTask_Completed, Utils.ApplicationName);
                 Utils.Navigator.Goto<Views.TaskCompletedView>(x => x.Run(message, Views.TaskCompletedView.Command.None));
             }
         }
 
         protected override void TaskFailed() {
             if (Utils.Options.GUISetup) {
-                var message = string.Format(Properties.Resources.UninstallTask_Failure, "NORVOVEX Service Platform");
+                var message = string.Format(Properties.Resources.UninstallTask_Failure, Utils.ApplicationName);
                 Utils.Navigator.Goto<Views.TaskCompletedView>(x => x.Run(message, Views.TaskCompletedView.Command.ShowLog));
             }
             else

@@ -35,13 +35,13 @@ namespace NORVOVEX.CSP.Setup.Tasks
                 Utils.Process.Start(Utils.Files.GetExe(), "run", false);
                 Utils.Exit();
             } else {
-                var message = string.Format(Resources.UpdateTask_Completed, "NORVOVEX Service Platform", _version);
+                var message = string.Format(Resources.UpdateTask_Completed, Utils.ApplicationName, _version);
                 ReportProgress(message, false);
             }
         }
         protected override void TaskFailed() {
             if (Utils.Options.GUISetup) {
-                var message = string.Format(Resources.UpdateTask_Failure, "NORVOVEX Service Platform");
+                var message = string.Format(Resources.UpdateTask_Failure, Utils.ApplicationName);
                 Utils.Navigator.Goto<TaskCompletedView>(x => x.Run(message, TaskCompletedView.Command.ShowLog));
             } else {
                 Utils.ProcessExitStatus = Utils.ExitStatus.UpdateFailed;

@@ -14,7 +14,7 @@ namespace NORVOVEX.CSP.Setup.Views
 
         public void Run(bool createDesktopShortcut)
         {
-            greetingLabel.Text = string.Format(Resources.InstallView_Greeting, "NORVOVEX Service Platform");
+            greetingLabel.Text = string.Format(Resources.InstallView_Greeting, Utils.ApplicationName);
             try
             {
                 versionLabel.Text = string.Format(versionLabel.Text, DeployTask.Version);

@@ -13,7 +13,7 @@ namespace NORVOVEX.CSP.Setup.Views
 
         public void Run()
         {
-            infoLabel.Text = string.Format(Resources.MaintenanceView_AppInstalled, "NORVOVEX Service Platform");
+            infoLabel.Text = string.Format(Resources.MaintenanceView_AppInstalled, Utils.ApplicationName);
             SetCancelButton(cancelButton);
         }
 

@@ -13,7 +13,7 @@ namespace NORVOVEX.CSP.Setup.Views
 
         public void Run()
         {
-            infoLabel.Text = string.Format(Resources.UninstallView_RemoveApplication, "NORVOVEX Service Platform");
+            infoLabel.Text = string.Format(Resources.UninstallView_RemoveApplication, Utils.ApplicationName);
             SetCancelButton(cancelButton);
         }
 
