@@ -22,7 +22,7 @@ namespace NORVOVEX.CSP.Setup
             }
 
             var version = args[0].Replace('.', '_');
-            var webView_Version = args[1];
+            var webViewVersion = args[1];
             var inputDirs = new List<string>();
             for (var i = 2; i < args.Count - 1; i++)
             {
@@ -39,7 +39,7 @@ namespace NORVOVEX.CSP.Setup
             outputDir = IO.Slashify(outputDir);
             
             Console.WriteLine("Version: " + version);
-            Console.WriteLine("WebView Version: " + webView_Version);
+            Console.WriteLine("WebView Version: " + webViewVersion);
             Console.WriteLine("Directory targets:");
             Console.WriteLine("\t<input_dirs>: {0}", String.Join(";", inputDirs));
             Console.WriteLine("\t<output_dir>: {0}", outputDir);
@@ -59,7 +59,7 @@ namespace NORVOVEX.CSP.Setup
             IO.Copy(setupPath, IO.Combine(outputDir, setupName));
 
             var setupManifest = new XElement("SetupManifest",
-                new XElement("WebViewVersion", webView_Version),
+                new XElement("WebViewVersion", webViewVersion),
                 new XElement("Name", setupName),
                 new XElement("Hash", IO.GetHash(setupPath)),
                 new XElement("Size", IO.GetSize(setupPath)));

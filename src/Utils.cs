@@ -262,7 +262,7 @@ namespace NORVOVEX.CSP.Setup
             public const string LargeLogHistoryOption = "-largeloghistory";
             public const string NoCloudOption = "-nocloud";
 
-            public const string Start64bitAfterUpdate = "-start64bitAfterUpdate";
+            public const string Start64bitAfterUpdateOption = "-start64bitAfterUpdate";
 
             /// <summary>
             /// This set is null until InitializeOptions is called. Every HasOption and Parse call
@@ -330,7 +330,7 @@ namespace NORVOVEX.CSP.Setup
 
                     // This flag is recorded but not removed, so it stays in the returned
                     // arguments. It does not change Count, so it alone never keeps the loop going.
-                    if (res.HasOption(Start64bitAfterUpdate))
+                    if (res.HasOption(Start64bitAfterUpdateOption))
                         _opts.Add(SetupOption.Start64bitAfterUpdate);
                 } while (res.Count != opts);
 
@@ -482,7 +482,7 @@ namespace NORVOVEX.CSP.Setup
             /// <summary>
             /// These are the Windows known-folder IDs used with SHGetKnownFolderPath.
             /// </summary>
-            private class KnowFolder
+            private class KnownFolder
             {
                 public static Guid Downloads = new Guid("374DE290-123F-4565-9164-39C4925E467B");
                 public static Guid PublicDownloads = new Guid("3D644C9B-1FB8-4F30-9B45-F670235F79C0");
@@ -537,7 +537,7 @@ namespace NORVOVEX.CSP.Setup
                                                                : IO.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), CompanyName, ApplicationName, "Application");
                 // DontVerify returns the path even if the folder does not exist yet. A failure
                 // throws ExternalException from GetPath.
-                DownloadsDirectory = (machineGlobalSetup) ? GetPath(KnowFolder.PublicDownloads, KnownFolderFlags.DontVerify, false) : GetPath(KnowFolder.Downloads, KnownFolderFlags.DontVerify, false);
+                DownloadsDirectory = (machineGlobalSetup) ? GetPath(KnownFolder.PublicDownloads, KnownFolderFlags.DontVerify, false) : GetPath(KnownFolder.Downloads, KnownFolderFlags.DontVerify, false);
                 StartMenu = (machineGlobalSetup) ? IO.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), ApplicationName)
                                                 : IO.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), ApplicationName);
                 OldStartMenu = (machineGlobalSetup) ? IO.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu), ApplicationRegistryName)

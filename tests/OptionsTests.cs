@@ -32,10 +32,10 @@ namespace NORVOVEX.CSP.Setup.Tests
             Assert.True(Utils.Options.GUISetup);
             Assert.True(Utils.Options.MachineGlobalSetup);
 
-            var rest = Parse("update", Utils.Options.Start64bitAfterUpdate);
+            var rest = Parse("update", Utils.Options.Start64bitAfterUpdateOption);
             Assert.True(Utils.Options.GUISetup);
             Assert.True(Utils.Options.Start64BitAfterUpdate);
-            Assert.Equal(new[] { "update", Utils.Options.Start64bitAfterUpdate }, (string[])rest);
+            Assert.Equal(new[] { "update", Utils.Options.Start64bitAfterUpdateOption }, (string[])rest);
 
             Parse("-uninstall");
             Assert.False(Utils.Options.GUISetup);

@@ -21,7 +21,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
         private long _completedBytes;
         private long _totalBytes;
         private int _previousPercentage;
-        private int _useFallbackDownLoadSite;
+        private int _useFallbackDownloadSite;
         private WebClient _client;
 
         protected bool CanCancelDeploy { get; set; }
@@ -43,7 +43,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
         protected string DeployApplication(string targetDirectory) {
             _completedBytes = 0;
             _totalBytes = 0;
-            _useFallbackDownLoadSite = Utils.Options.NoCloud ? 1 : 0; // off == main cloud site
+            _useFallbackDownloadSite = Utils.Options.NoCloud ? 1 : 0; // off == main cloud site
             _client = Utils.IO.CreateWebClient();
             targetDirectory = Utils.IO.Slashify(targetDirectory);
 
@@ -87,14 +87,14 @@ namespace NORVOVEX.CSP.Setup.Tasks
                     Exception ex = null;
                     var target = Utils.IO.Combine(targetDirectory, file.Name);
                     Utils.IO.CreateDirectory(Utils.IO.GetParentDirectory(target));
-                    var triedSite = _useFallbackDownLoadSite;
+                    var triedSite = _useFallbackDownloadSite;
 
                     try {
                         DownloadFile(pb.WebClient, appDir, file.Name, target);
                     } catch (Exception e) {
                         try {
                             if (triedSite == 0) {
-                                Interlocked.Exchange(ref _useFallbackDownLoadSite, 1);
+                                Interlocked.Exchange(ref _useFallbackDownloadSite, 1);
                                 DownloadFile(pb.WebClient, appDir, file.Name, target);
                             }
                             else 
@@ -125,7 +125,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
         }
 
         private void DownloadFile(WebClient webClient, string appDir, string fileBasename, string targetFile) {
-            var uri = Utils.Uris.Create(Utils.Uris.Root(_useFallbackDownLoadSite != 0), appDir + fileBasename + Utils.Files.Suffix);
+            var uri = Utils.Uris.Create(Utils.Uris.Root(_useFallbackDownloadSite != 0), appDir + fileBasename + Utils.Files.Suffix);
             Utils.IO.Decompress(webClient.DownloadData(uri), targetFile);
         }
 
@@ -133,7 +133,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
             if (Utils.Options.StateLessSetup)
                 return;
 
-            ReportProgress(Resources.DeployTask_RegisterApplication_UpdatingWindowsRegistry, 100, false, _useFallbackDownLoadSite != 0);
+            ReportProgress(Resources.DeployTask_RegisterApplication_UpdatingWindowsRegistry, 100, false, _useFallbackDownloadSite != 0);
 
             var setupExe = Utils.IO.Combine(targetDirectory, Utils.Files.SetupName);
             Utils.Registry.SetValue(Utils.Registry.CabasUninstallDirectory, Utils.Registry.Keys.DisplayIcon, setupExe);
@@ -189,7 +189,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
                 return;
             
             Interlocked.Exchange(ref _previousPercentage, percentage);
-            ReportProgress(text, percentage, CanCancelDeploy, _useFallbackDownLoadSite != 0);
+            ReportProgress(text, percentage, CanCancelDeploy, _useFallbackDownloadSite != 0);
         }
 
         protected void VerifyCabasIsNotRunning() {

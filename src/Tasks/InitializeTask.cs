@@ -77,19 +77,19 @@ namespace NORVOVEX.CSP.Setup.Tasks
 
         public static void VerifySetupVersion(ArgsCollection args) {
             var setupManifest = SetupManifest.Load();
-            var versionXmlHash = setupManifest.Hash;
-            var versionXmlName = setupManifest.Name;
-            if (versionXmlHash == Utils.IO.GetHash(Assembly.GetCallingAssembly().Location))
+            var setupHash = setupManifest.Hash;
+            var setupName = setupManifest.Name;
+            if (setupHash == Utils.IO.GetHash(Assembly.GetCallingAssembly().Location))
                 return;
 
             // setuphash is invalid - fetch the latest setup.exe of this version and start it instead.
             var tempDirectory = Utils.IO.GetTempDirectory();
             var tempSetupFile = Utils.IO.Combine(tempDirectory, Utils.Files.TempSetupName);
-            Utils.IO.CreateWebClient().DownloadFile(Utils.Uris.Create(Utils.Uris.Root(true), versionXmlName), tempSetupFile);
-            if (versionXmlHash != Utils.IO.GetHash(tempSetupFile)) {
+            Utils.IO.CreateWebClient().DownloadFile(Utils.Uris.Create(Utils.Uris.Root(true), setupName), tempSetupFile);
+            if (setupHash != Utils.IO.GetHash(tempSetupFile)) {
                 Utils.IO.DeleteFile(tempSetupFile);
                 throw new Exception(
-                    string.Format(Resources.DeployTask_DeployApplication__FileSignatureFailure, versionXmlName));
+                    string.Format(Resources.DeployTask_DeployApplication__FileSignatureFailure, setupName));
             }
 
             if (Utils.Options.GUISetup)
