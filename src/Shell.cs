@@ -320,7 +320,7 @@ namespace NORVOVEX.CSP.Setup
             {
                 warnMessage.AppendLine(FrameworkVersionTooLowWarning);
                 warnMessage.AppendLine();
-                warnMessage.AppendLine((Resources.VistaandFwkWarning_ClickHelpButtonText ?? ""));
+                warnMessage.AppendLine(Resources.VistaandFwkWarning_ClickHelpButtonText ?? "");
                 warnMessage.AppendLine();
             }
 

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Collections.Concurrent;
-using NORVOVEX.CSP.Setup;
 
 namespace NORVOVEX.CSP.Setup.Tasks
 {
@@ -53,16 +52,16 @@ namespace NORVOVEX.CSP.Setup.Tasks
             var version = manifest.Element("Version")?.Value;
             var appDir = manifest.Element("Directory")?.Value;
             var files = manifest.Element("Files")?.Elements("File")
-                .Select(@file => new FileInfo {
-                    Name = @file.Element("Name")?.Value,
-                    Hash = @file.Element("Hash")?.Value,
-                    Size = long.Parse(@file.Element("Size")?.Value ?? "0")
+                .Select(file => new FileInfo {
+                    Name = file.Element("Name")?.Value,
+                    Hash = file.Element("Hash")?.Value,
+                    Size = long.Parse(file.Element("Size")?.Value ?? "0")
                 }).ToList();
 
-            Parallel.ForEach(files, @file => {
-                var target = Utils.IO.Combine(targetDirectory, @file.Name);
+            Parallel.ForEach(files, file => {
+                var target = Utils.IO.Combine(targetDirectory, file.Name);
                 if (File.Exists(target))
-                    @file.LocalHash = Utils.IO.GetHash(target);
+                    file.LocalHash = Utils.IO.GetHash(target);
             });
 
             if (Utils.IsApplicationInstalled() && files.Any(f => f.Hash != f.LocalHash))

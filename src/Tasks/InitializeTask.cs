@@ -38,7 +38,7 @@ namespace NORVOVEX.CSP.Setup.Tasks
                 VerifySetupLocation();
             }
 
-            if (_args.FirstIs("update")  & isApplicationInstalled)
+            if (_args.FirstIs("update") && isApplicationInstalled)
                 Goto<ProgressView>(x => x.Run(new UpdateTask(Utils.Directories.GetInstallationDirectory(), false)));
             else if(isApplicationInstalled)
                 Goto<MaintenanceView>(x => x.Run());
