@@ -78,23 +78,23 @@ namespace NORVOVEX.CSP.Setup.Tasks
                 CancellationToken = CancellationTokenSource.Token
             };
             
-            Parallel.ForEach(batchBuckets, po, pb =>
+            Parallel.ForEach(batchBuckets, po, bucket =>
             {
                 if (po.CancellationToken.IsCancellationRequested) return;
                 
-                foreach (var file in pb.Files) {
+                foreach (var file in bucket.Files) {
                     Exception ex = null;
                     var target = Utils.IO.Combine(targetDirectory, file.Name);
                     Utils.IO.CreateDirectory(Utils.IO.GetParentDirectory(target));
                     var triedSite = _useFallbackDownloadSite;
 
                     try {
-                        DownloadFile(pb.WebClient, appDir, file.Name, target);
+                        DownloadFile(bucket.WebClient, appDir, file.Name, target);
                     } catch (Exception e) {
                         try {
                             if (triedSite == 0) {
                                 Interlocked.Exchange(ref _useFallbackDownloadSite, 1);
-                                DownloadFile(pb.WebClient, appDir, file.Name, target);
+                                DownloadFile(bucket.WebClient, appDir, file.Name, target);
                             }
                             else 
                                 ex = e;
